@@ -1,0 +1,6 @@
+namespace BELRAVEL.Migration.Service.Entities
+{
+  public class LibrarySet : MigrationEntity
+  {
+  }
+}

@@ -1,0 +1,12 @@
+using BELRAVEL.Migration.Service.Entities;
+
+namespace BELRAVEL.Migration.Service.Steps
+{
+	/// <summary>
+	/// Basic Migration Step interface
+	/// </summary>
+	public interface IStep
+	{
+		void Do(MigrationEntity entity, Report report);
+	}
+}
