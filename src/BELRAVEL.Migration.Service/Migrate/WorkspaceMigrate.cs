@@ -10,6 +10,8 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using ExplorerServiceMessageCreator = BELRAVEL.Migration.Service.ExplorerService.ExplorerServiceMessageCreator;
+using Folders = BELRAVEL.Migration.Service.ExplorerService.Folders;
 
 namespace BELRAVEL.Migration.Service.Migrate
 {

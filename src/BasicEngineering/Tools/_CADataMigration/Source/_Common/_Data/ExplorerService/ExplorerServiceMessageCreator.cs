@@ -4,7 +4,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Xml;
 
-namespace BELRAVEL.Migration.Service.Entities
+namespace BELRAVEL.Migration.Service.ExplorerService
 {
     public class ExplorerServiceMessageCreator
     {
