@@ -16,27 +16,29 @@ namespace BELRAVEL.Migration.Service.Tests
 
     public Installation()
     {
-      Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Register(Root));
+      // the product's versions, in Mono's layout, written outside MONO_IOMAP (it would pick the installer's spelling)
+      Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Register(Root, "printf '<values>\\n" +
+        "<value name=\"ProductVersion\" type=\"string\">38.0.1.2</value>\\n<value name=\"ATProductVersion\" type=\"string\">V38.0</value>" +
+        "\\n</values>\\n' > \"$MONO_REGISTRY_PATH/LocalMachine/software/belnelia/setup/products/az380x64/values.xml\"\n"));
     }
 
     public string Old(string path) => Path.Combine(Root, "AZ191", path);
 
     public string Current(string path) => Path.Combine(Root, "AZ380", path);
 
-    /// <summary>Records AZ191X64 and AZ380X64 under root; gives the registry store.</summary>
-    public static string Register(string root)
+    /// <summary>Records AZ191X64 and AZ380X64 under root, then runs the shell lines given; gives the registry store.</summary>
+    public static string Register(string root, string then = "")
     {
       var registry = Path.Combine(root, "registry");
-      foreach (var product in new[] { "AZ191", "AZ380" })
+      var start = new ProcessStartInfo("bash") { UseShellExecute = false, RedirectStandardInput = true };
+      start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+      using (var p = Process.Start(start))
       {
-        var start = new ProcessStartInfo("bash", $"\"{RepositoryFile("stubs/register-product.sh")}\" {product}X64 \"{root}/{product}\"")
-          { UseShellExecute = false };
-        start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
-        using (var p = Process.Start(start))
-        {
-          p.WaitForExit();
-          Assert.Equal(0, p.ExitCode);
-        }
+        var script = RepositoryFile("stubs/register-product.sh");
+        p.StandardInput.Write($"set -e\n'{script}' AZ191X64 '{root}/AZ191'\n'{script}' AZ380X64 '{root}/AZ380'\n{then}");
+        p.StandardInput.Close();
+        p.WaitForExit();
+        Assert.Equal(0, p.ExitCode);
       }
       return registry;
     }

@@ -76,7 +76,7 @@ namespace BELRAVEL.Migration.Service.Migrate
       // The library's own config file or any .lst file
       foreach (var srcFile in Directory.GetFiles(BELRAVELEnvironment.GetSourceLibrariesFolder(prefix)))
       {
-        if (base.Entity.FullPath == srcFile ||
+        if (base.Entity.FullPath == Path.GetFullPath(srcFile) ||
             System.IO.Path.GetExtension(srcFile) == ".lst")
           {
           // target file path of the oringal srcFile
