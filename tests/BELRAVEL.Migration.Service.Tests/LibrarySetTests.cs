@@ -63,10 +63,10 @@ namespace BELRAVEL.Migration.Service.Tests
     [Fact]
     public void Migrate_AppendsTheLibraryToAnExistingListOnce()
     {
-      var list = Installation.Write(installation.Current("WorkspaceLibraries/LibrarySets.lst"), "LIBRARY \"Other\" \"Other.cfg\" \"\"");
+      var list = Installation.Write(installation.Current("WorkspaceLibraries/LibrarySets.lst"), "LIBRARY \"Lib10\" \"Lib10.cfg\" \"\"");
       service.Migrate(service.GetLibraries(), r => { });
       service.Migrate(service.GetLibraries(), r => { });
-      Assert.Equal("LIBRARY \"Other\" \"Other.cfg\" \"\"\nLIBRARY \"Lib1\" \"Lib1.cfg\" \"First library\"", File.ReadAllText(list));
+      Assert.Equal("LIBRARY \"Lib10\" \"Lib10.cfg\" \"\"\nLIBRARY \"Lib1\" \"Lib1.cfg\" \"First library\"", File.ReadAllText(list));
     }
 
     [Fact]

@@ -101,7 +101,7 @@ namespace BELRAVEL.Migration.Service.Migrate
 
             // For file extension with .lst, append the library entry if it is not listed yet
               if (Path.GetExtension(tarFile) == ".lst" &&
-              !File.ReadAllText(tarFile).Contains(Entity.Name))
+              !File.ReadAllText(tarFile).Contains("\"" + Entity.Name + "\""))
           {
               // lst library information append to the end of file
               File.AppendAllText(tarFile, "\nLIBRARY \"" + Entity.Name + "\" \"" + Entity.ConfigFilePath + "\" \"" + Entity.Description + "\"");
