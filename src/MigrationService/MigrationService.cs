@@ -72,7 +72,12 @@ namespace BELRAVEL.Migration.Service
                         var dt = DateTime.MinValue;
                         #region if found multipule folders with same name, take the updated one
 
-                        foreach (var f in Directory.GetDirectories(WorkspacesFolder, arr[1] + "*"))
+                        // the folders of another listed workspace whose name starts with this name are not this one's
+                        var longerNames = IOHelper.ReadLine(Path.Combine(WorkspacesFolder, WORKSPACE_LST),
+                                l => string.Concat(new Regex(@"^\s*WORKSPACE\s+(?:(\w+)|""(.*?)"")").Match(l).Groups.Cast<Group>().Skip(1)))
+                            .Where(n => n.Length > arr[1].Length).ToList();
+                        foreach (var f in Directory.GetDirectories(WorkspacesFolder, arr[1] + "*")
+                            .Where(d => !longerNames.Any(n => Path.GetFileName(d).StartsWith(n, StringComparison.OrdinalIgnoreCase))))
                         {
                             var dirInfo = new FileInfo(f);
                             if (dirInfo.CreationTimeUtc > dt)

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using AZClientTools;
 using BELRAVEL.Migration.Service.DataAcess;
 using BELRAVEL.Migration.Service.Entities;
 using BELRAVEL.Migration.Service.Migrate;
@@ -29,7 +30,8 @@ namespace BELRAVEL.Migration.Service.Tests
       oldDatabase = installation.Old("old.db");
       newDatabase = installation.Current("new.db");
       Installation.Write(installation.Old("Workspaces/Workspaces.lst"), "# workspaces\n" +
-        "WORKSPACE \"Alpha\" \"First workspace\" \"Active\"\nLIBRARY \"Lib1\" \"Lib1.cfg\" \"\"\nWORKSPACE \"Beta\" \"Second\" \"Inactive\"\n");
+        "WORKSPACE \"Alpha\" \"First workspace\" \"Active\"\nLIBRARY \"Lib1\" \"Lib1.cfg\" \"\"\nWORKSPACE \"Beta\" \"Second\" \"Inactive\"\n" +
+        "WORKSPACE \"Alpha2\" \"Third\" \"Active\"\n");
       Installation.Write(installation.Old("Workspaces/Alpha/Workspace.cfg"), "# Alpha\nLibrarySet=Lib1\n\nOwner=\"Plant A\"\n");
       File.WriteAllText(installation.Old("Workspaces/Alpha/Workspace.udl"),
         $"[odbc]\r\n; Everything after this line is a connection string\r\nDriver=SQLite3;Database={oldDatabase}\r\n", Encoding.Unicode);
@@ -37,6 +39,9 @@ namespace BELRAVEL.Migration.Service.Tests
       Installation.Write(installation.Old("Workspaces/Beta/Workspace.cfg"), "DataSourceUDL=Other.udl\n");
       Installation.Write(installation.Old("Workspaces/Beta/Other.udl"), "[oledb]\n; comment\nProvider=SQLOLEDB.1;Data Source=db\n");
       Database(oldDatabase, "(1, 'a'), (2, 'b')", Tables);
+      // a newer folder of another workspace whose name starts with "Alpha"
+      Installation.Write(installation.Old("Workspaces/Alpha2/Workspace.cfg"), "LibrarySet=Lib2\n");
+      Installation.Write(installation.Old("Workspaces/Alpha2/Workspace.udl"), "[odbc]\nDriver=SQLite3;Database=alpha2.db\n");
     }
 
     private static void Database(string file, string rows, IEnumerable<string> tables)
@@ -82,7 +87,7 @@ namespace BELRAVEL.Migration.Service.Tests
     {
       var list = service.GetWorkspaces().ToList();
 
-      Assert.Equal(new[] { "Alpha First workspace Active", "Beta Second Inactive" }, list.Select(w => $"{w.Name} {w.Description} {w.Status}"));
+      Assert.Equal(new[] { "Alpha First workspace Active", "Beta Second Inactive", "Alpha2 Third Active" }, list.Select(w => $"{w.Name} {w.Description} {w.Status}"));
       Assert.Equal(installation.Old("Workspaces/Alpha/Workspace.cfg"), Path.GetFullPath(list[0].ConfigFilePath));
       Assert.Equal("Lib1", list[0].Libraries);
       Assert.Equal("Plant A", list[0].Configurations["Owner"]);
@@ -164,6 +169,32 @@ namespace BELRAVEL.Migration.Service.Tests
       new WorkspaceMigrate(service.GetWorkspaces().First(), r => { }).CopyPrivilege("AZ191");
 
       Assert.Equal("<privileges />", File.ReadAllText(installation.Current("Workspaces/Alpha/privileges.xml")));
+    }
+
+    [Fact]
+    public void RenameFolder_FailsWhenTheDataServiceCallFails()
+    {
+      var migrate = new WorkspaceMigrate(service.GetWorkspaces().First(), r => { });
+      typeof(WorkspaceMigrate).GetField("workspace", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(migrate, new FailingWorkspace());
+
+      var ex = Assert.Throws<Exception>(() => migrate.RenameFolder("z$1$", "Equipment by Type (Inactive)"));
+      Assert.Equal("Data service unavailable", ex.Message);
+    }
+
+    /// <summary>A connected workspace whose data service calls fail.</summary>
+    private class FailingWorkspace : AZWorkspace, AZDataServiceCall
+    {
+      public string Application { get; set; }
+      public string UserName { get; set; }
+      public string Password { get; set; }
+      public string ServiceName { get; set; }
+      public string ServiceMethod { get; set; }
+      public string CommandText { get; set; }
+      public bool SendEventsToWorkspace { get; set; }
+      public string ResponseText => "";
+      public void Close() { }
+      public AZDataServiceCall NewDataServiceCall() => this;
+      public void Execute(bool async) => throw new InvalidOperationException("Data service unavailable");
     }
   }
 }

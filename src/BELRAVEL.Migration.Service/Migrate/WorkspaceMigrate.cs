@@ -229,7 +229,8 @@ namespace BELRAVEL.Migration.Service.Migrate
       string methodName = "SetObjectAttributes";
       string commandText = ExplorerServiceMessageCreator.createRenameFolderMessage(oid, newName);
       StringBuilder msg = new StringBuilder();
-      postRequest(azServiceType, methodName, commandText, msg);
+      if (!postRequest(azServiceType, methodName, commandText, msg))
+        throw new Exception(msg.ToString());
     }
 
     public bool postRequest(string strAZServiceType, string ServiceMethodName, string strCommand, StringBuilder response)
