@@ -29,9 +29,9 @@ namespace BELRAVEL.Migration.Service.DataAcess
             }
         }
 
-        public void SaveData(IDbCommand delectCommand, IDbCommand selectCommand, DataTable datatable)
+        public void SaveData(IDbCommand deleteCommand, IDbCommand selectCommand, DataTable datatable)
         {
-            OdbcDataAdapter adapter = new OdbcDataAdapter { SelectCommand = selectCommand as OdbcCommand,DeleteCommand = delectCommand as OdbcCommand};
+            OdbcDataAdapter adapter = new OdbcDataAdapter { SelectCommand = selectCommand as OdbcCommand,DeleteCommand = deleteCommand as OdbcCommand};
             adapter.DeleteCommand.ExecuteNonQuery();
 
             var table = new DataTable();

@@ -30,7 +30,7 @@ namespace BELRAVEL.Migration.Service.DataAcess
             V9WorkspaceFolder = BELRAVELEnvironment.GetSourceWorkspaceFolder("AZ181");
         }
 
-        internal IDataAdapter CreateDataAdpter(Workspace wsp, bool isNew = false)
+        internal IDataAdapter CreateDataAdapter(Workspace wsp, bool isNew = false)
         {
             string connectionString;
             if (isNew)
@@ -61,8 +61,8 @@ namespace BELRAVEL.Migration.Service.DataAcess
             Workspace wsp = entity as Workspace;
             if (wsp == null) throw new Exception("Only workspace require executing data migration.");
 
-            IDataAdapter dataAdapter_Old = CreateDataAdpter(wsp);
-            IDataAdapter dataAdapter_New = CreateDataAdpter(wsp, true);
+            IDataAdapter dataAdapter_Old = CreateDataAdapter(wsp);
+            IDataAdapter dataAdapter_New = CreateDataAdapter(wsp, true);
 
             using (IDbConnection connOld = dataAdapter_Old.CreateConnection())
             {

@@ -29,9 +29,9 @@ namespace BELRAVEL.Migration.Service.DataAcess
             }
         }
 
-        public void SaveData(IDbCommand delectCommand, IDbCommand selectCommand, DataTable datatable)
+        public void SaveData(IDbCommand deleteCommand, IDbCommand selectCommand, DataTable datatable)
         {
-             OleDbDataAdapter adapter = new OleDbDataAdapter { SelectCommand = selectCommand as OleDbCommand, DeleteCommand = delectCommand as OleDbCommand };
+             OleDbDataAdapter adapter = new OleDbDataAdapter { SelectCommand = selectCommand as OleDbCommand, DeleteCommand = deleteCommand as OleDbCommand };
              adapter.DeleteCommand.ExecuteNonQuery();
              var table = new DataTable();
              adapter.Fill(table);

@@ -19,7 +19,7 @@ namespace BELRAVEL.Migration.Service.Migrate
   {
     private AZWorkspace workspace;
     private string _workspaceName;
-    private static int ConnectSum = 0;
+    private static int ConnectAttempts = 0;
     public WorkspaceMigrate(Entities.MigrationEntity entity, Action<Entities.ReportEntity> callback)
       : base(entity, callback)
     {
@@ -103,7 +103,7 @@ namespace BELRAVEL.Migration.Service.Migrate
       this.CopyPrivilege(JobWorkspace.Prefix);
 
       // clear the connection count after finish the job
-      ConnectSum = 0;
+      ConnectAttempts = 0;
       this.RenameFolderToInactive();
     }
 
@@ -126,7 +126,7 @@ namespace BELRAVEL.Migration.Service.Migrate
     private AZWorkspace connectToWorkspace(String workspaceName)
     {
       // count the number of connection attempt made
-      if (ConnectSum++ >= 10)
+      if (ConnectAttempts++ >= 10)
       {
         // report connect failure result
         base.Report.Append(new ReportEntity()
@@ -188,11 +188,11 @@ namespace BELRAVEL.Migration.Service.Migrate
         Folders folders = ExplorerServiceMessageCreator.parseFolders(responseString);
 
         // search target folders
-        var resulFolders = folders.RootFolders.FindAll(f => f.Level == "0" &&
+        var resultFolders = folders.RootFolders.FindAll(f => f.Level == "0" &&
           (f.Name.Equals("Equipment by Type") || f.Name.Equals("Information by Status")));
 
         // rename target folders
-        resulFolders.ForEach(i => RenameFolder(i.OID, i.Name + " (Inactive)"));
+        resultFolders.ForEach(i => RenameFolder(i.OID, i.Name + " (Inactive)"));
 
         // close the workspace
         workspace.Close();

@@ -10,14 +10,14 @@ namespace BELRAVEL.Migration.Service.Steps
     {
         public void Do(MigrationEntity entity, Report report)
         {
-            var scrarceDirs = GetAdditionalFilesDirs(entity);
-            if (scrarceDirs.Count == 0)
+            var additionalDirs = GetAdditionalFilesDirs(entity);
+            if (additionalDirs.Count == 0)
             {
                 return;
             }
 
             var ver = BELRAVELEnvironment.GetEntityPrefix(entity.BasePath);
-            foreach (var dir in scrarceDirs)
+            foreach (var dir in additionalDirs)
             {
                 var sourcefolder = Path.Combine(BELRAVELEnvironment.GetSourceLibrariesFolder(ver), dir);
                 var targetfolder = Path.Combine(BELRAVELEnvironment.CurrentProductLibrariesFolder, dir);
@@ -31,32 +31,32 @@ namespace BELRAVEL.Migration.Service.Steps
 
         private List<string> GetAdditionalFilesDirs(MigrationEntity entity)
         {
-            var scrarceDirs = new List<string>();
+            var additionalDirs = new List<string>();
             string value;
             if (entity.Configurations.TryGetValue("EnumerationMappings", out value))
             {
-                scrarceDirs.Add(value.Substring(0, value.LastIndexOf("\\")));
+                additionalDirs.Add(value.Substring(0, value.LastIndexOf("\\")));
             }
 
             if (entity.Configurations.TryGetValue("DescriptiveText", out value))
             {
                 var realDir = value.Substring(0, value.LastIndexOf("\\"));
-                if (!scrarceDirs.Contains(realDir))
+                if (!additionalDirs.Contains(realDir))
                 {
-                    scrarceDirs.Add(realDir);
+                    additionalDirs.Add(realDir);
                 }
             }
 
             if (entity.Configurations.TryGetValue("StockpileViewTabs", out value))
             {
                 var realDir = value.Substring(0, value.LastIndexOf("\\"));
-                if (!scrarceDirs.Contains(realDir))
+                if (!additionalDirs.Contains(realDir))
                 {
-                    scrarceDirs.Add(realDir);
+                    additionalDirs.Add(realDir);
                 }
             }
 
-            return scrarceDirs;
+            return additionalDirs;
         }
     }
 }

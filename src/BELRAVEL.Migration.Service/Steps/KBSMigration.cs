@@ -11,29 +11,29 @@ namespace BELRAVEL.Migration.Service.Steps
     {
         public void Do(MigrationEntity entity, Report report)
         {
-            var scrarceDirs = new List<string>();
+            var kbsDirs = new List<string>();
             var kbScriptDirectoryKey = "KBScriptDirectory";
             var kbScriptDirectory = "";
             if (entity.Configurations.TryGetValue(kbScriptDirectoryKey, out kbScriptDirectory))
             {
-                scrarceDirs.Add(kbScriptDirectory);
+                kbsDirs.Add(kbScriptDirectory);
             }
 
             var manageKbsKey = "ManagedKBsDirectory";
             var manageKbs = "";
-            if (entity.Configurations.TryGetValue(manageKbsKey, out manageKbs) && !scrarceDirs.Contains(manageKbs))
+            if (entity.Configurations.TryGetValue(manageKbsKey, out manageKbs) && !kbsDirs.Contains(manageKbs))
             {
-                scrarceDirs.Add(manageKbs);
+                kbsDirs.Add(manageKbs);
             }
 
-            if (scrarceDirs.Count == 0)
+            if (kbsDirs.Count == 0)
             {
                 return;
             }
 
             var sourcefolder = "";
             var targetfolder = "";
-            foreach (var dir in scrarceDirs)
+            foreach (var dir in kbsDirs)
             {
                 var ver = BELRAVELEnvironment.GetEntityPrefix(entity.BasePath);
                 sourcefolder = Path.Combine(BELRAVELEnvironment.GetSourceLibrariesFolder(ver), dir);

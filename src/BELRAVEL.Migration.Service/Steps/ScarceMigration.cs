@@ -10,15 +10,15 @@ namespace BELRAVEL.Migration.Service.Steps
     {
         public void Do(MigrationEntity entity, Report report)
         {
-            var scrarceDirs = GetScarceDirs(entity);
-            if (scrarceDirs.Count == 0)
+            var scarceDirs = GetScarceDirs(entity);
+            if (scarceDirs.Count == 0)
             {
                 return;
             }
 
             var sourcefolder = "";
             var targetfolder = "";
-            foreach (var dir in scrarceDirs)
+            foreach (var dir in scarceDirs)
             {
                 var ver = BELRAVELEnvironment.GetEntityPrefix(entity.BasePath);
                 sourcefolder = Path.Combine(BELRAVELEnvironment.GetSourceLibrariesFolder(ver), dir);
@@ -36,7 +36,7 @@ namespace BELRAVEL.Migration.Service.Steps
             var exceptDirs = "ClassStore;Templates;KBScriptDirectory;ManagedKBsDirectory;EnumerationMappings;" +
                              "DescriptiveText;Packages;StockpileViewTabs;SymbolPath;Datasheets;";
 
-            var scrarceDirs = new List<string>();
+            var scarceDirs = new List<string>();
 
             foreach (var key in entity.Configurations.Keys)
             {
@@ -52,20 +52,20 @@ namespace BELRAVEL.Migration.Service.Steps
                 {
                     var index = relativeDir.LastIndexOf("\\");
                     var realDir = relativeDir.Substring(0, index);
-                    if (scrarceDirs.Contains(realDir))
+                    if (scarceDirs.Contains(realDir))
                     {
                         continue;
                     }
 
-                    scrarceDirs.Add(realDir);
+                    scarceDirs.Add(realDir);
                 }
-                else if (Directory.Exists(dir) && !scrarceDirs.Contains(relativeDir))
+                else if (Directory.Exists(dir) && !scarceDirs.Contains(relativeDir))
                 {
-                    scrarceDirs.Add(relativeDir);
+                    scarceDirs.Add(relativeDir);
                 }
             }
 
-            return scrarceDirs;
+            return scarceDirs;
         }
     }
 }

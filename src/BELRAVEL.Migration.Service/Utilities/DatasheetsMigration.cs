@@ -49,9 +49,9 @@ namespace BELRAVEL.Migration.Service.Utilities
                 yield return r;
             }
 
-            var originalxs = Directory.GetDirectories(sourcefolder);
+            var directories = Directory.GetDirectories(sourcefolder);
 
-            foreach (var fi in originalxs)
+            foreach (var fi in directories)
             {
                 var subDir = fi;
                 foreach (var r in StartDatasheetsMigration(subDir, subDir.Replace(sourcefolder, targetfolder)))

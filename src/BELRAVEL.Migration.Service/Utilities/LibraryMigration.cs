@@ -47,12 +47,12 @@ namespace BELRAVEL.Migration.Service.Utilities
 			bool overwrite = false;
             bool isnew = false;
 			string result = "";
-			MigrationType migrationtType = MigrationType.SameVersion;
+			MigrationType migrationType = MigrationType.SameVersion;
             string currentFileName = targetFile;
 			if (!File.Exists(targetFile))
 			{
 				overwrite = true;
-				migrationtType = MigrationType.Create;
+				migrationType = MigrationType.Create;
                 currentFileName = Environment.NewLine + string.Format("\tFrom {0}", originalFile) + Environment.NewLine + string.Format("\tTo {0}", targetFile);
             }
 			else
@@ -61,14 +61,14 @@ namespace BELRAVEL.Migration.Service.Utilities
 				{
 					if (IsFileModified(originalFile))
 					{
-						migrationtType = MigrationType.Overwrite;
+						migrationType = MigrationType.Overwrite;
 						overwrite = true;
 						isnew = true;
 						currentFileName = Environment.NewLine + string.Format("\tFrom {0}", originalFile) + Environment.NewLine + string.Format("\tTo {0}", targetFile);
                     }
 					else
 					{
-						migrationtType = MigrationType.NewVersion;
+						migrationType = MigrationType.NewVersion;
 						currentFileName = string.Format("{0} is a newer version, no action was taken.", targetFile);
 					}
 				}
@@ -83,7 +83,7 @@ namespace BELRAVEL.Migration.Service.Utilities
 				result = BackUpAndCopyFile(originalFile, targetFile, isnew);
 			}
 
-			return new ReportEntity() { Type = GetDescription(migrationtType), ItemName = currentFileName, Result = result };
+			return new ReportEntity() { Type = GetDescription(migrationType), ItemName = currentFileName, Result = result };
 		}
 
 		public static string GetDescription(MigrationType value)
