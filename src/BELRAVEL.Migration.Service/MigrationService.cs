@@ -138,15 +138,13 @@ namespace BELRAVEL.Migration.Service
                             return null;
                         }
 
-                        var l = new LibrarySet()
+                        return new LibrarySet()
                         {
                             Name = arr[1],
                             ConfigFilePath = arr[2],
                             Description = arr[3],
                             BasePath = LibrariesFolder
                         };
-
-                        return l;
                     });
         }
 

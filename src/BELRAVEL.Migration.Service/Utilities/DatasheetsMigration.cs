@@ -45,15 +45,13 @@ namespace BELRAVEL.Migration.Service.Utilities
             foreach (var originalFile in Directory.GetFiles(sourcefolder))
             {               
                 var targetFile = originalFile.Replace(sourcefolder, targetfolder);
-                var r = this.ExecuteMigrating(originalFile, targetFile);
-                yield return r;
+                yield return this.ExecuteMigrating(originalFile, targetFile);
             }
 
             var directories = Directory.GetDirectories(sourcefolder);
 
-            foreach (var fi in directories)
+            foreach (var subDir in directories)
             {
-                var subDir = fi;
                 foreach (var r in StartDatasheetsMigration(subDir, subDir.Replace(sourcefolder, targetfolder)))
                 {
                     yield return r;

@@ -27,8 +27,7 @@ namespace BELRAVEL.Migration.Service.Utilities
 			var files = Directory.GetFiles(sourcefolder);
 			foreach (var file in files)
 			{
-				var execuremigrating = ExecuteMigrating(file, file.Replace(sourcefolder, targetfolder));
-				yield return execuremigrating;
+				yield return ExecuteMigrating(file, file.Replace(sourcefolder, targetfolder));
 			}
 
 			//now it is time to to try the directories
@@ -271,9 +270,8 @@ namespace BELRAVEL.Migration.Service.Utilities
 			var files = Directory.GetFiles(sourcePath);
 			foreach (string currentFile in files)
 			{
-				var fileOriginalPathFileName = currentFile;
 				var fileDestinationPathFileName = Path.Combine(destPath, Path.GetFileName(currentFile));
-				var result = BackUpAndCopyFile(fileOriginalPathFileName, fileDestinationPathFileName, false);
+				var result = BackUpAndCopyFile(currentFile, fileDestinationPathFileName, false);
 				yield return new ReportEntity()
 				{
 					Type = MigrationType.Create.ToString(),
@@ -285,9 +283,8 @@ namespace BELRAVEL.Migration.Service.Utilities
 			var directories = Directory.GetDirectories(sourcePath);
 			foreach (var dir in directories)
 			{
-				var sourceDir = dir;
 				var destDir = Path.Combine(destPath, Path.GetFileName(dir));
-				foreach (var item in CopyDirectory(sourceDir, destDir))
+				foreach (var item in CopyDirectory(dir, destDir))
 				{
 					yield return item;
 				}

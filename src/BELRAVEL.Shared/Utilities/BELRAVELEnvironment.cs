@@ -197,10 +197,8 @@ namespace BELRAVEL.Shared.Utilities
             string productPrefix = GetABEATProductPrefix(strATProductPrefix);
             if (productPrefix == string.Empty)
                 return string.Empty;
-            string retVal = string.Empty;
 
-            retVal = GetBasicEngineeringFolder(productPrefix);
-            return retVal;
+            return GetBasicEngineeringFolder(productPrefix);
         }
 
         private static Version GetBELRAVELProductVersion(string strATProductPrefix)
@@ -209,15 +207,13 @@ namespace BELRAVEL.Shared.Utilities
             if (productPrefix == string.Empty)
                 return new Version("0.0.0.0");
 
-            string retVal = string.Empty;
             string keyName = ProductVersionStr;
             string keyPath = AspenProductRegistryPath + productPrefix;
 
-            retVal = GetRegData(keyPath, keyName);
+            string retVal = GetRegData(keyPath, keyName);
             if (retVal == "")
                 retVal = "0.0.0.0";
-            Version vs = new Version(retVal);
-            return vs;
+            return new Version(retVal);
         }
 
         public static string GetABEATProductVersion(string strATProductPrefix)
@@ -225,12 +221,10 @@ namespace BELRAVEL.Shared.Utilities
             string productPrefix = GetABEATProductPrefix(strATProductPrefix);
             if (productPrefix == string.Empty)
                 return string.Empty;
-            string retVal = string.Empty;
             string keyName = ATProductVersionStr;
             string keyPath = AspenProductRegistryPath + productPrefix;
 
-            retVal = GetRegData(keyPath, keyName);
-            return retVal;
+            return GetRegData(keyPath, keyName);
         }
 
         public static string GetBasicEngineeringFolder(string ATProductPrefix = "")
