@@ -3,6 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
+// BaseMigrate's step lookup reads the types of every loaded assembly, which fails while a parallel test's
+// XmlSerializer is still building its own: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BELRAVEL.Migration.Service.Tests
 {
   /// <summary>
