@@ -280,7 +280,7 @@ namespace BELRAVEL.Shared.Utilities
                 try
                 {
                     RegistryKey key = localKey.OpenSubKey(path, false);
-                    data = key.GetValue(name).ToString();
+                    data = key.GetValue(name, data).ToString();
                     key.Close();
                 }
                 catch { }
@@ -315,8 +315,8 @@ namespace BELRAVEL.Shared.Utilities
                         }
                         key1.Close();
                         localKey.Close();
+                        key1.Dispose();
                     }
-                    key1.Dispose();
                 }
                 localKey.Dispose();
                 return retVal;
@@ -350,8 +350,8 @@ namespace BELRAVEL.Shared.Utilities
                         }
                         key1.Close();
                         localKey.Close();
+                        key1.Dispose();
                     }
-                    key1.Dispose();
                 }
                 localKey.Dispose();
                 return retVal;
