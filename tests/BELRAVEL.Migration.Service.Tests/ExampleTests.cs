@@ -35,6 +35,7 @@ namespace BELRAVEL.Migration.Service.Tests
       var create = output.Split('\n').Single(l => l.Contains("\tCreate\tSuccess"));
       var log = Directory.GetFiles($"{root}/data/BelneLia", "*.log", SearchOption.AllDirectories).Single();
       Assert.Contains(create.Substring(create.IndexOf('\t')), File.ReadAllText(log));
+      Assert.Matches(@"^\d\d:\d\d:\d\d: ", File.ReadAllText(log));
     }
   }
 }

@@ -78,11 +78,14 @@ namespace BELRAVEL.Migration.Service.Tests
       File.Copy(Installation.Write(source + "/same.txt", "same"), target + "/same.txt");
       Installation.Write(source + "/changed.txt", "source");
       Installation.Write(target + "/changed.txt", "edited target");
+      Installation.Write(source + "/empty.txt", "");
+      File.SetLastWriteTimeUtc(Installation.Write(target + "/empty.txt", ""), new DateTime(2020, 1, 1));
 
       var report = LibraryMigration.StartMigration(source, target).ToList();
 
       Assert.Contains(report, r => r.Type == "Create" && r.ItemName.EndsWith("/new.txt"));
       Assert.Contains(report, r => r.Type == "Same Version" && r.ItemName.Contains("/same.txt is the same"));
+      Assert.Contains(report, r => r.Type == "Same Version" && r.ItemName.Contains("/empty.txt is the same"));
       Assert.Contains(report, r => r.Type == "Overwrite" && r.Result == "Success" && r.ItemName.EndsWith("/changed.txt"));
       Assert.Equal("source", File.ReadAllText(target + "/changed.txt"));
       Assert.Equal("edited target", File.ReadAllText(target + "/changed_New.txt"));

@@ -35,7 +35,7 @@ namespace BELRAVEL.Migration.Service.Utilities
         /// <returns>System.String.</returns>
         public static string ComputeHash(byte[] fileBytes)
         {
-            if (fileBytes == null || fileBytes.Length == 0)
+            if (fileBytes == null)
             {
                 throw new System.NullReferenceException("Parameter fileBytes is null.");
             }

@@ -19,7 +19,7 @@ namespace BELRAVEL.Migration.Service.Utilities
             {
                 var destination = SupplyLoggingDestination();
                 var time = DateTime.Now;
-                var str = $"{time.Hour:D2}:{time.Minute:D2}:{time.Second:D4}";
+                var str = $"{time.Hour:D2}:{time.Minute:D2}:{time.Second:D2}";
                 using (var sw = new StreamWriter(destination, true))
                 {
                     sw.WriteLine(str + ": " + line);
@@ -55,7 +55,7 @@ namespace BELRAVEL.Migration.Service.Utilities
         private static string CreateLoggingFileName()
         {
             var time = DateTime.Now;
-            return $@"{loggingDirectory}\{time.Month}{time.Day}{ModuleName}.log";
+            return $@"{loggingDirectory}\{time.Month:D2}{time.Day:D2}{ModuleName}.log";
         }
 
         public static void LogException(string error)
