@@ -15,7 +15,7 @@ namespace BELRAVEL.Migration.Service.Tests
   {
     private static readonly string[] Files = { "Packages/a.pkg", "Packages/Sub/b.pkg", "Symbols/s.sym", "Templates/t.tpl",
       "KBScripts/k.kbs", "ManagedKBs/m.kbs", "DataModel/model.cls", "Datasheets/d.xls", "Additional/enum.xml",
-      "Additional/text.xml", "Additional/tabs.xml", "Scarce/x.dat" };
+      "Additional/text.xml", "Additional/tabs.xml", "Scarce/x.dat", "Tabs/v.tab", "Old{1}.lst" };
 
     private readonly Installation installation;
     private readonly MigrationService service = MigrationService.GetInstance("AZ191");
@@ -28,7 +28,7 @@ namespace BELRAVEL.Migration.Service.Tests
       Installation.Write(installation.Old("WorkspaceLibraries/Lib1.cfg"), "# Lib1\n\nPackages=Packages\nSymbolPath=Symbols\n" +
         "Templates=Templates\nKBScriptDirectory=KBScripts\nManagedKBsDirectory=ManagedKBs\nClassStore=DataModel\\model.cls\n" +
         "Datasheets=Datasheets\nEnumerationMappings=Additional\\enum.xml\nDescriptiveText=Additional\\text.xml\n" +
-        "StockpileViewTabs=Additional\\tabs.xml\nScarce=\"Scarce\"\n");
+        "StockpileViewTabs=Additional\\tabs.xml\nScarce=\"Scarce\"\nTabs=Tabs\n");
       foreach (var file in Files)
       {
         Installation.Write(installation.Old("WorkspaceLibraries/" + file), file);

@@ -89,7 +89,7 @@ namespace BELRAVEL.Migration.Service.Migrate
             base.Report.Append(new ReportEntity()
             {
               Type = "Creating New File\t",
-              ItemName = System.Environment.NewLine + String.Format(@"	From " + srcFile) + System.Environment.NewLine + String.Format(@"	To " + tarFile),
+              ItemName = System.Environment.NewLine + String.Format(@"	From {0}", srcFile) + System.Environment.NewLine + String.Format(@"	To {0}", tarFile),
               Result = "Success"
             });
           }
@@ -121,7 +121,7 @@ namespace BELRAVEL.Migration.Service.Migrate
             base.Report.Append(new ReportEntity()
             {
               Type = "Updating Existing File",
-              ItemName = System.Environment.NewLine + String.Format(@"	From " + srcFile) + System.Environment.NewLine + String.Format(@"	To " + tarFile),
+              ItemName = System.Environment.NewLine + String.Format(@"	From {0}", srcFile) + System.Environment.NewLine + String.Format(@"	To {0}", tarFile),
               Result = "Success"
             });
           }
@@ -130,7 +130,7 @@ namespace BELRAVEL.Migration.Service.Migrate
             base.Report.Append(new ReportEntity()
             {
               Type = "File Up to Date\t",
-              ItemName = System.Environment.NewLine + System.Environment.NewLine + String.Format(@tarFile),
+              ItemName = System.Environment.NewLine + System.Environment.NewLine + tarFile,
               Result = "Up to Date"
             });
           }

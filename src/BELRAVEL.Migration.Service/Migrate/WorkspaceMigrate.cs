@@ -180,22 +180,27 @@ namespace BELRAVEL.Migration.Service.Migrate
         base.Report.Append(new ReportEntity()
           { Type = "Rename Folder", Result = "Start", ItemName = "Rename folders in workspace " + _workspaceName});
 
-        // list folders in workspace
-        var folderOid = "0";
-        var responseString = ListFolderInWorkspace(folderOid);
+        try
+        {
+          // list folders in workspace
+          var folderOid = "0";
+          var responseString = ListFolderInWorkspace(folderOid);
 
-        // parse folders
-        Folders folders = ExplorerServiceMessageCreator.parseFolders(responseString);
+          // parse folders
+          Folders folders = ExplorerServiceMessageCreator.parseFolders(responseString);
 
-        // search target folders
-        var resultFolders = folders.RootFolders.FindAll(f => f.Level == "0" &&
-          (f.Name.Equals("Equipment by Type") || f.Name.Equals("Information by Status")));
+          // search target folders
+          var resultFolders = folders.RootFolders.FindAll(f => f.Level == "0" &&
+            (f.Name.Equals("Equipment by Type") || f.Name.Equals("Information by Status")));
 
-        // rename target folders
-        resultFolders.ForEach(i => RenameFolder(i.OID, i.Name + " (Inactive)"));
-
-        // close the workspace
-        workspace.Close();
+          // rename target folders
+          resultFolders.ForEach(i => RenameFolder(i.OID, i.Name + " (Inactive)"));
+        }
+        finally
+        {
+          // close the workspace
+          workspace.Close();
+        }
 
         // report rename folder success result
         base.Report.Append(new ReportEntity()

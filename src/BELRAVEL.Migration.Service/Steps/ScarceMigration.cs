@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BELRAVEL.Migration.Service.Entities;
 using BELRAVEL.Migration.Service.Utilities;
 using BELRAVEL.Shared.Utilities;
@@ -40,7 +41,7 @@ namespace BELRAVEL.Migration.Service.Steps
 
             foreach (var key in entity.Configurations.Keys)
             {
-                if (exceptDirs.Contains(key))
+                if (exceptDirs.Split(';').Contains(key))
                 {
                     continue;
                 }
